@@ -2,7 +2,6 @@ using Renlerio.Common.Configuration.Settings;
 using Renlerio.Common.Utility;
 using Renlerio.MPC.Common.Integration.MSCrm;
 using Renlerio.MPC.Common.Integration.MSCrm.Configuration;
-using Renlerio.MSCrm.Core.Exceptions;
 using Renlerio.MSCrm.Core.Query;
 using Renlerio.MSCrm.Core.Types;
 using System;
@@ -175,11 +174,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, message);
+                    CrmLog.LogException(soapException, message, null);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, message);
+                    CrmLog.LogException(coreException, message, null);
                 }
                 return new CrmSaveResult();
             }
@@ -216,11 +215,11 @@ namespace Renlerio.MSCrm.Core
 
                     if (soapException != null)
                     {
-                        CrmLog.LogException(soapException, message);
+                        CrmLog.LogException(soapException, message, null);
                     }
                     else
                     {
-                        CrmLog.LogException(coreException, message);
+                        CrmLog.LogException(coreException, message, null);
                     }
 
                     // An exception thrown by the call itself ends retries at once. The result may
@@ -330,11 +329,11 @@ namespace Renlerio.MSCrm.Core
 
                     if (soapException != null)
                     {
-                        CrmLog.LogException(soapException, message);
+                        CrmLog.LogException(soapException, message, null);
                     }
                     else
                     {
-                        CrmLog.LogException(coreException, message);
+                        CrmLog.LogException(coreException, message, null);
                     }
                 }
             }
@@ -756,11 +755,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, message);
+                    CrmLog.LogException(soapException, message, null);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, message);
+                    CrmLog.LogException(coreException, message, null);
                 }
                 
                 attemptResult.Success = false;
@@ -803,11 +802,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, msg);
+                    CrmLog.LogException(soapException, msg, null);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, msg);
+                    CrmLog.LogException(coreException, msg, null);
                 }
 
                 //we return and this failure is captured in the bigger scope as a possible reason for rollback, or note failed items, etc.
@@ -845,7 +844,7 @@ namespace Renlerio.MSCrm.Core
             {
                 // Fire and forget: the task is neither awaited nor observed. The catch only sees
                 // errors thrown while starting the task, not errors from the recalculation itself.
-                Task.Factory.StartNew(() => actualProxy.RecalculatePriceAsync(entity, callContext), TaskCreationOptions.LongRunning).Unwrap();
+                Task.Factory.StartNew(() => actualProxy.RecalculatePriceAsync(entity, callContext, CancellationToken.None), TaskCreationOptions.LongRunning).Unwrap();
             }
             catch (Exception exc)
             {
@@ -855,11 +854,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, message);
+                    CrmLog.LogException(soapException, message, null);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, message);
+                    CrmLog.LogException(coreException, message, null);
                 }
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using Renlerio.MPC.Common;
 
 namespace Renlerio.MSCrm.Core
 {

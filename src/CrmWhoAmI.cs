@@ -1,6 +1,5 @@
 using Renlerio.Common.Configurator;
 using Renlerio.Common.Utility;
-using Renlerio.MPC.Common;
 using Renlerio.MPC.Common.Integration.MSCrm;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Renlerio.Common;
-using Renlerio.MPC.Common.Integration;
 using Renlerio.MPC.Common.Integration.Query;
 using Renlerio.MPC.Common.Integration.MSCrm;
 

@@ -1,7 +1,4 @@
 using Renlerio.Common;
-using Renlerio.Common.IO;
-using Renlerio.MSCrm.Core.Shared;
-using Renlerio.RegexLib;
 using Renlerio.RegexLib.Common;
 
 namespace Renlerio.MSCrm.Core.OfflineSync

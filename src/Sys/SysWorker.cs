@@ -125,7 +125,7 @@ namespace Renlerio.MSCrm.Core.Sys
 		/// </summary>
 		public Guid ResolveSecurityRoleId(Guid businessUnitId, string securityRoleName)
 		{
-			CrmQueryExpression query = new CrmQueryExpression(CrmName.role, null);
+			CrmQueryExpression query = new CrmQueryExpression(CrmName.role, (CrmColumnSet)null);
 			query.Criteria = new CrmFilterExpression(new CrmConditionExpression[]
 			{
 				new CrmConditionExpression("businessunitid", CrmConditionOperator.Equal, businessUnitId),

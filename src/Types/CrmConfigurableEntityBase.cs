@@ -180,7 +180,7 @@ namespace Renlerio.MSCrm.Core.Types
             if (entity == null) throw new ArgumentNullException("entity", "Unable to validate the status of a non-existent CRM entity.");
             // Reads Value from the status, so a missing status is expected to fail here instead of
             // being treated as not editable.
-            return (EditableStatusValues.Contains(entity.GetStatus(StatusCodeFieldName, null).Value))
+            return (EditableStatusValues.Contains(entity.GetStatus(StatusCodeFieldName).Value))
                    ? UserAccess.FullControl : UserAccess.ReadOnly(":CRM_ACCESSRULE_RO");
         }
 
@@ -189,7 +189,7 @@ namespace Renlerio.MSCrm.Core.Types
             if (entity == null) throw new ArgumentNullException("entity", "Unable to validate the pricelevel of a non-existent CRM entity.");
             // Access is full when no price list field is defined; otherwise the field must be
             // present and hold an ID.
-            return ((PriceListFieldName == null) || (entity.ContainsProperty(PriceListFieldName) && entity.GetLookup(PriceListFieldName, null).HasId))
+            return ((PriceListFieldName == null) || (entity.ContainsProperty(PriceListFieldName) && entity.GetLookup(PriceListFieldName).HasId))
                    ? UserAccess.FullControl : UserAccess.ReadOnly(":CRM_NOPRICELIST");
         }
     }

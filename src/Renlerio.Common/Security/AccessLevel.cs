@@ -1,0 +1,11 @@
+namespace Renlerio.Common.Security
+{
+	/// <summary>
+	/// What a user may do with a record.
+	/// </summary>
+	public enum AccessLevel
+	{
+		ReadOnly,
+		CreateReadReadWrite,
+	}
+}

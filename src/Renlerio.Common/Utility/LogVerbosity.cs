@@ -1,0 +1,11 @@
+namespace Renlerio.Common.Utility
+{
+	/// <summary>
+	/// How detailed a log entry is.
+	/// </summary>
+	public enum LogVerbosity
+	{
+		Normal,
+		Debug,
+	}
+}

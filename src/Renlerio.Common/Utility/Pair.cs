@@ -1,0 +1,17 @@
+namespace Renlerio.Common.Utility
+{
+	/// <summary>
+	/// Two values held together.
+	/// </summary>
+	public class Pair<T1, T2>
+	{
+		public Pair(T1 first, T2 second)
+		{
+			First = first;
+			Second = second;
+		}
+
+		public T1 First { get; }
+		public T2 Second { get; }
+	}
+}
