@@ -29,7 +29,7 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 		{
 			_identifier = crmIdentifier;
 			var account = AccountName(credentials);
-			Org = Organization.Connect(new Uri(crmIdentifier.CrmServiceUrl), account);
+			Org = Organization.Connect(new Uri(crmIdentifier.CrmServiceUrl), crmIdentifier.CrmVersion, account);
 
 			var explicitMode = identificationMode as ExplicitUserMode;
 			if (explicitMode != null)

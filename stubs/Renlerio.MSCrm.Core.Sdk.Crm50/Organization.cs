@@ -66,25 +66,32 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 		public readonly Guid Id = Guid.NewGuid();
 		public readonly string Name;
 		public readonly Uri ServiceUri;
+		public readonly MSCrmVersion Version;
 
-		private Organization(Uri serviceUri, string name)
+		/// <summary>
+		/// The entities in the order their first records came, which gives their type codes.
+		/// </summary>
+		public readonly List<CrmName> EntityOrder = new List<CrmName>();
+
+		private Organization(Uri serviceUri, string name, MSCrmVersion version)
 		{
 			ServiceUri = serviceUri;
 			Name = name;
+			Version = version;
 		}
 
 		/// <summary>
 		/// The organization at the service URL. The first connection provisions it with a business
 		/// unit, an administrator role and a system user for the connecting account.
 		/// </summary>
-		public static Organization Connect(Uri serviceUri, string accountName)
+		public static Organization Connect(Uri serviceUri, MSCrmVersion version, string accountName)
 		{
 			lock (_organizations)
 			{
 				Organization org;
 				if (!_organizations.TryGetValue(serviceUri.AbsoluteUri, out org))
 				{
-					org = new Organization(serviceUri, OrganizationNameOf(serviceUri));
+					org = new Organization(serviceUri, OrganizationNameOf(serviceUri), version);
 					_organizations.Add(serviceUri.AbsoluteUri, org);
 					lock (org.SyncRoot)
 						org.provision(accountName);
@@ -180,6 +187,8 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 			Dictionary<Guid, Record> records;
 			if (!_records.TryGetValue(entity.Name, out records))
 				_records.Add(entity.Name, records = new Dictionary<Guid, Record>());
+			if (!EntityOrder.Contains(entity.Name))
+				EntityOrder.Add(entity.Name);
 			records.Add(id, new Record(entity.Name, id, props));
 
 			entity.UpdateId(id);
