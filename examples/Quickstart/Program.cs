@@ -4,6 +4,7 @@ using System.Net;
 using Renlerio.MPC.Common.Integration.MSCrm;
 using Renlerio.MSCrm.Core;
 using Renlerio.MSCrm.Core.Query;
+using Renlerio.MSCrm.Core.Types;
 
 namespace Quickstart
 {
@@ -53,7 +54,19 @@ namespace Quickstart
 				Console.WriteLine("Batch saved: " + result.Success + ", notes: " + proxy.RetrieveWhere(CrmName.annotation, new CrmConditionExpression[0]).Length);
 			}
 
+			// The configurable entity definitions are found beside this program.
+			foreach (var entity in CrmConfigurableEntityMetadata.GetConfigurableEntities(MSCrmVersion.Crm2016))
+				Console.WriteLine("Configurable entity: " + describe(entity));
+			Console.WriteLine("Invoice configurable: " + (CrmConfigurableEntityMetadata.GetConfigurableEntity(new CrmName("invoice"), MSCrmVersion.Crm2016) != null));
+			CrmConfigurableEntityMetadata.Purge();
+			Console.WriteLine("Reloaded: " + describe(CrmConfigurableEntityMetadata.GetConfigurableEntity(new CrmName("quote"), MSCrmVersion.Crm2016)));
+
 			return 0;
+		}
+
+		private static string describe(CrmConfigurableEntityBase entity)
+		{
+			return entity.Name + " (children: " + entity.ChildName + " by " + entity.ChildLinkFieldName + ", priority " + entity.MergePriority + ", icon " + entity.Image16x16.Width + "x" + entity.Image16x16.Height + ")";
 		}
 	}
 }
