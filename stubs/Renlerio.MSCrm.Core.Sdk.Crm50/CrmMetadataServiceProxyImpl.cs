@@ -13,7 +13,6 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 {
 	public class CrmMetadataServiceProxyImpl : ICrmMetadataServiceProxy
 	{
-		private static readonly string[] _serverAttributes = { "createdon", "modifiedon", "createdby", "modifiedby" };
 		private readonly Organization _org;
 
 		public CrmMetadataServiceProxyImpl(ICrmIdentifier crmIdentifier, NetworkCredential credentials)
@@ -131,7 +130,7 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 					? new CrmLookupAttributeMetadata { Targets = attribute.Select(p => p.Value as CrmEntityIdentifier).Where(r => r != null && r.HasId).Select(r => r.LogicalName.Value).Distinct().ToArray() }
 					: new CrmAttributeMetadata();
 				var typeName = typeNameOf(type);
-				var serverSet = _serverAttributes.Contains(attribute.Key);
+				var serverSet = Organization.ServerAttributes.Contains(attribute.Key);
 				result.LogicalName = attribute.Key;
 				result.AttributeTypeName = typeName;
 				result.DataTypeName = typeName;

@@ -47,7 +47,7 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 			var org = _proxy.Org;
 			lock (org.SyncRoot)
 			{
-				var user = org.Get(CrmServiceProxyImpl.SystemUser, systemuserid);
+				var user = org.Get(Organization.SystemUser, systemuserid);
 				var businessUnit = user.Get("businessunitid") as CrmEntityIdentifier ?? CrmEntityIdentifier.Null;
 				var accessMode = (CrmAccessMode)((user.Get("accessmode") as CrmNamedValue)?.Value ?? 0);
 				var isDisabled = user.Get("isdisabled") as bool? ?? false;

@@ -16,8 +16,6 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 {
 	public class CrmServiceProxyImpl : ICrmServiceProxy, ICrmServiceProxyCallerImpersonator
 	{
-		internal static readonly CrmName SystemUser = new CrmName("systemuser");
-
 		internal readonly Organization Org;
 		private readonly ICrmIdentifier _identifier;
 		private readonly bool _isWebApi;
@@ -65,7 +63,7 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 
 		internal Record FindUser(string account)
 		{
-			return Org.Records(SystemUser).FirstOrDefault(r => string.Equals(r.Get("domainname") as string, account, StringComparison.OrdinalIgnoreCase));
+			return Org.Records(Organization.SystemUser).FirstOrDefault(r => string.Equals(r.Get("domainname") as string, account, StringComparison.OrdinalIgnoreCase));
 		}
 
 		internal Guid ActingUserId => _callerId ?? _userId;

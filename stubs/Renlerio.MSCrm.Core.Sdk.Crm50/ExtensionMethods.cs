@@ -1,5 +1,7 @@
 // Stand-in for the CRM server and its version-specific SDK binding: the property type
 // conversion that CrmEntity.GetPropTypeConverterFn binds to by name.
+using System.Linq;
+
 namespace Renlerio.MSCrm.Core.Sdk.Crm50
 {
 	public static class ExtensionMethods
@@ -13,14 +15,8 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 			if (property.IsForTarget)
 				return property.DataType;
 
-			switch (property.Name)
-			{
-				case "createdon":
-				case "modifiedon":
-				case "createdby":
-				case "modifiedby":
-					return CrmPropType.Ignore;
-			}
+			if (Organization.ServerAttributes.Contains(property.Name))
+				return CrmPropType.Ignore;
 
 			switch (property.DataType)
 			{

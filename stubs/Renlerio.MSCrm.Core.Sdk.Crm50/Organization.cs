@@ -57,7 +57,11 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 	internal sealed class Organization
 	{
 		private static readonly Dictionary<string, Organization> _organizations = new Dictionary<string, Organization>(StringComparer.OrdinalIgnoreCase);
-		private static readonly string[] _serverAttributes = { "createdon", "modifiedon", "createdby", "modifiedby" };
+		/// <summary>
+		/// The attributes the server sets itself on every save.
+		/// </summary>
+		internal static readonly string[] ServerAttributes = { "createdon", "modifiedon", "createdby", "modifiedby" };
+		internal static readonly CrmName SystemUser = new CrmName("systemuser");
 
 		private Dictionary<CrmName, Dictionary<Guid, Record>> _records = new Dictionary<CrmName, Dictionary<Guid, Record>>();
 		private List<Association> _associations = new List<Association>();
@@ -123,7 +127,7 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 			businessUnit.SetString("name", Name);
 			var businessUnitId = Create(businessUnit, Guid.Empty);
 
-			var user = new CrmEntity(new CrmName("systemuser"));
+			var user = new CrmEntity(SystemUser);
 			user.SetString("domainname", accountName);
 			user.SetString("fullname", accountName);
 			user.SetLookup("businessunitid", new CrmEntityIdentifier(businessUnit.Name, businessUnitId, Name));
@@ -178,7 +182,7 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 			props["createdon"] = CrmProperty.ForTarget("createdon", now, CrmPropType.DateTime);
 			if (!actingUserId.Equals(Guid.Empty))
 			{
-				var user = new CrmEntityIdentifier(new CrmName("systemuser"), actingUserId);
+				var user = new CrmEntityIdentifier(SystemUser, actingUserId);
 				props["createdby"] = CrmProperty.ForTarget("createdby", user, CrmPropType.Lookup);
 				props["ownerid"] = CrmProperty.ForTarget("ownerid", user, CrmPropType.Owner);
 			}
@@ -224,12 +228,12 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 
 		private static void apply(Dictionary<string, CrmProperty> props, CrmEntity entity, DateTime now, Guid actingUserId)
 		{
-			foreach (var p in entity.EnumProperties().Where(p => p.DataType != CrmPropType.Ignore && p.Name != entity.KeyPropertyName && !_serverAttributes.Contains(p.Name)))
+			foreach (var p in entity.EnumProperties().Where(p => p.DataType != CrmPropType.Ignore && p.Name != entity.KeyPropertyName && !ServerAttributes.Contains(p.Name)))
 				props[p.Name] = p;
 
 			props["modifiedon"] = CrmProperty.ForTarget("modifiedon", now, CrmPropType.DateTime);
 			if (!actingUserId.Equals(Guid.Empty))
-				props["modifiedby"] = CrmProperty.ForTarget("modifiedby", new CrmEntityIdentifier(new CrmName("systemuser"), actingUserId), CrmPropType.Lookup);
+				props["modifiedby"] = CrmProperty.ForTarget("modifiedby", new CrmEntityIdentifier(SystemUser, actingUserId), CrmPropType.Lookup);
 		}
 
 		/// <summary>
