@@ -174,11 +174,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, message, null);
+                    CrmLog.LogException(soapException, message);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, message, null);
+                    CrmLog.LogException(coreException, message);
                 }
                 return new CrmSaveResult();
             }
@@ -215,11 +215,11 @@ namespace Renlerio.MSCrm.Core
 
                     if (soapException != null)
                     {
-                        CrmLog.LogException(soapException, message, null);
+                        CrmLog.LogException(soapException, message);
                     }
                     else
                     {
-                        CrmLog.LogException(coreException, message, null);
+                        CrmLog.LogException(coreException, message);
                     }
 
                     // An exception thrown by the call itself ends retries at once. The result may
@@ -329,11 +329,11 @@ namespace Renlerio.MSCrm.Core
 
                     if (soapException != null)
                     {
-                        CrmLog.LogException(soapException, message, null);
+                        CrmLog.LogException(soapException, message);
                     }
                     else
                     {
-                        CrmLog.LogException(coreException, message, null);
+                        CrmLog.LogException(coreException, message);
                     }
                 }
             }
@@ -618,9 +618,7 @@ namespace Renlerio.MSCrm.Core
             CrmFilterExpression where = new CrmFilterExpression(new CrmConditionExpression(childLinkFieldName, CrmConditionOperator.Equal, parentEntity.Id),
                                                                 new CrmConditionExpression("exp_linenumber", CrmConditionOperator.Equal, lineItemId));
 
-            // Only the key and record id are requested, yet rows are ordered by modifiedon below.
-            // Whether that value is present depends on what RetrieveWhere returns.
-            CrmEntity[] allDetails = parameters.Proxy.RetrieveWhere(entityName, where, new string[] { entityName.KeyPropertyName, "exp_recordid" });
+            CrmEntity[] allDetails = parameters.Proxy.RetrieveWhere(entityName, where, new string[] { entityName.KeyPropertyName, "exp_recordid", "modifiedon" });
 
             // Rows are grouped by record id, and every group with more than one row keeps its
             // last-ordered row. For example, 3 rows with the same id yield 2 deletes.
@@ -755,11 +753,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, message, null);
+                    CrmLog.LogException(soapException, message);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, message, null);
+                    CrmLog.LogException(coreException, message);
                 }
                 
                 attemptResult.Success = false;
@@ -802,11 +800,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, msg, null);
+                    CrmLog.LogException(soapException, msg);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, msg, null);
+                    CrmLog.LogException(coreException, msg);
                 }
 
                 //we return and this failure is captured in the bigger scope as a possible reason for rollback, or note failed items, etc.
@@ -854,11 +852,11 @@ namespace Renlerio.MSCrm.Core
 
                 if (soapException != null)
                 {
-                    CrmLog.LogException(soapException, message, null);
+                    CrmLog.LogException(soapException, message);
                 }
                 else
                 {
-                    CrmLog.LogException(coreException, message, null);
+                    CrmLog.LogException(coreException, message);
                 }
             }
         }

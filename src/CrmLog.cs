@@ -50,7 +50,7 @@ namespace Renlerio.MSCrm.Core
         /// <param name="er">Exception object containing the detail.</param>
         /// <param name="title">An optional title.</param>
         /// <param name="text">Additional text.</param>
-        public static void LogException(Exception er, string title, string text)
+        public static void LogException(Exception er, string title, string text = null)
         {
             Log.WriteException(er, (string.IsNullOrEmpty(title) ? text : title + "\r\n" + text));
         }
@@ -71,11 +71,9 @@ namespace Renlerio.MSCrm.Core
         /// <param name="er">A SoapException object.</param>
         /// <param name="title">An optional title.</param>
         /// <param name="extraData">Extra descriptive data.</param>
-        public static void LogException(SoapException er, string title, string extraData)
+        public static void LogException(SoapException er, string title, string extraData = null)
         {
-            // Detail is read without a null check, so a SoapException without a detail node fails
-            // here.
-            var detailXml = er.Detail.OuterXml;
+            var detailXml = er.Detail?.OuterXml;
             var detail = "NONE";
 
             if (!string.IsNullOrEmpty(detailXml))

@@ -99,6 +99,8 @@ namespace Renlerio.MSCrm.Core.Tests
 		public void CacheInvalidatorAsksTheSiteAndReportsItsRefusal()
 		{
 			CacheInvalidator.InvalidateCache(_site.Identifier, CacheInvalidatorToken.ConfigurableEntities);
+			// The token's name is what the address carries, so each must name itself.
+			Assert.Equal(Enum.GetNames(typeof(CacheInvalidatorToken)), Enum.GetValues(typeof(CacheInvalidatorToken)).Cast<CacheInvalidatorToken>().Select(t => t.ToString()));
 
 			var error = Assert.Throws<Exception>(() => CacheInvalidator.InvalidateCache(_site.Identifier, (CacheInvalidatorToken)42));
 			Assert.Contains("(400) BadRequest", error.Message);

@@ -36,6 +36,7 @@ namespace Renlerio.MSCrm.Core.Tests
 			var text = capture(() => CrmLog.LogException(fault, "Saving quote", null));
 
 			Assert.Contains("Saving quote\r\nError:   Record not found\r\nDetails: (Platform 0x80040217) No description provided", text);
+			Assert.Contains("Details: NONE", capture(() => CrmLog.LogException(new SoapException("Server busy", SoapException.ServerFaultCode), "Saving quote")));
 		}
 
 		[Fact]

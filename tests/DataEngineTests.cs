@@ -114,11 +114,16 @@ namespace Renlerio.MSCrm.Core.Tests
 			var proxy = Connect();
 			var quote = Record("quote", ("name", "Q"));
 			proxy.SaveEntity(quote);
-			foreach (var recordId in new[] { "r1", "r1", "r1", "r2" })
-				proxy.SaveEntity(Record("quotedetail", ("exp_recordid", recordId), ("exp_linenumber", 1), ("quoteid", quote.GetIdentifier())));
+			var details = new[] { "r1", "r1", "r1", "r2" }.Select(recordId => Record("quotedetail", ("exp_recordid", recordId), ("exp_linenumber", 1), ("quoteid", quote.GetIdentifier()))).ToArray();
+			foreach (var detail in details)
+				proxy.SaveEntity(detail);
+			Thread.Sleep(20);
+			var resaved = new CrmEntity(details[0].Name, details[0].Id);
+			resaved.SetInt("quantity", 2);
+			proxy.SaveEntity(resaved);
 
 			Assert.True(CrmEntityDataEngine.DeleteDuplicateDetails(new CrmSaveParameters { Proxy = proxy }, 1, new CrmName("quotedetail"), "quoteid", quote.GetIdentifier(), 1));
-			Assert.Equal(new[] { "r1", "r2" }, records(proxy, new CrmName("quotedetail")).Select(d => d.GetString("exp_recordid")).OrderBy(s => s));
+			Assert.Equal(new[] { details[0].Id, details[3].Id }, records(proxy, new CrmName("quotedetail")).Select(d => d.Id).OrderBy(id => id == details[3].Id));
 		}
 
 		[Fact]

@@ -69,6 +69,17 @@ namespace Renlerio.MSCrm.Core.Tests
 		}
 
 		[Fact]
+		public void NestedLinksStartFromTheEntityTheOuterLinkReaches()
+		{
+			var deal = _proxy.RetrieveWhere(new CrmName("opportunity"), new CrmConditionExpression("estimatedvalue", CrmConditionOperator.Equal, 7))[0];
+			_proxy.SaveEntity(Record("opportunityproduct", ("opportunityid", deal.GetIdentifier())));
+			var query = new CrmQueryExpression(new CrmName("account"), "name");
+			query.AddLink(new CrmName("opportunity"), "accountid", "parentaccountid").AddLink(CrmName.opportunityproduct, "opportunityid", "opportunityid", CrmJoinOperator.Inner);
+
+			Assert.Equal(new[] { "South Inc" }, names(_proxy.Query(query)));
+		}
+
+		[Fact]
 		public void ConditionsCompareByTheStoredType()
 		{
 			var byId = _proxy.RetrieveWhere(new CrmName("opportunity"), new CrmConditionExpression("parentaccountid", CrmConditionOperator.Equal, _north.Id.ToString()));

@@ -145,5 +145,24 @@ namespace Renlerio.MSCrm.Core.Tests
 			webApi.Save(update);
 			Assert.Equal(4, _proxy.RetrieveEntity(line.GetIdentifier()).GetPicklist("producttypecode").Value);
 		}
+
+		[Fact]
+		public void WebApiProxySavesReferencesToCommonEntitiesAndClearedLookups()
+		{
+			var account = Record("account", ("name", "A"));
+			_proxy.SaveEntity(account);
+			var deal = Record("opportunity", ("name", "Deal"), ("parentaccountid", account.GetIdentifier()));
+			_proxy.SaveEntity(deal);
+
+			var copy = _proxy.RetrieveEntity(deal.GetIdentifier()).MakeWritable(CrmEntity.GetPropTypeConverterFn(MSCrmVersion.Crm2016));
+			copy.SetCustomer("customerid", account.GetIdentifier());
+			copy.SetLookup("parentaccountid", null);
+			_proxy.ActualProxy.WebApiProxy.Save(copy);
+			var saved = _proxy.RetrieveEntity(deal.GetIdentifier());
+
+			Assert.Equal(account.GetIdentifier(), saved.GetLookup("customerid"));
+			Assert.False(saved.GetLookup("parentaccountid").HasId);
+			Assert.Equal(_proxy.UserId, saved.GetLookup("ownerid").Id);
+		}
 	}
 }

@@ -58,17 +58,17 @@ namespace Renlerio.MSCrm.Core.Query
 		public String LinkToAttributeName { get; set; }
 
 		/// <summary>
-		/// Nested links start from this link's LinkFromEntityName, not from LinkToEntityName. The
+		/// Nested links start from the entity this link reaches, its LinkToEntityName. The
 		/// attribute name is cast from CrmName to a string.
 		/// </summary>
 		public CrmLinkEntity AddLink(CrmName linkToEntityName, CrmName linkFromAttributeName, String linkToAttributeName)
 		{
-			return AddLink(new CrmLinkEntity(LinkFromEntityName, linkToEntityName, (String)linkFromAttributeName, linkToAttributeName, CrmJoinOperator.Inner));
+			return AddLink(new CrmLinkEntity(LinkToEntityName, linkToEntityName, (String)linkFromAttributeName, linkToAttributeName, CrmJoinOperator.Inner));
 		}
 
 		public CrmLinkEntity AddLink(CrmName linkToEntityName, String linkFromAttributeName, String linkToAttributeName, CrmJoinOperator joinOperator)
 		{
-			return AddLink(new CrmLinkEntity(LinkFromEntityName, linkToEntityName, linkFromAttributeName, linkToAttributeName, joinOperator));
+			return AddLink(new CrmLinkEntity(LinkToEntityName, linkToEntityName, linkFromAttributeName, linkToAttributeName, joinOperator));
 		}
 
 		/// <summary>

@@ -72,7 +72,7 @@ namespace Renlerio.MSCrm.Core.Serialization
 					{
 						switch (property.Value)
 						{
-							case CrmEntityIdentifier id:
+							case CrmEntityIdentifier id when id.HasId:
 							{
 								// The bind path needs the entity-set (plural) name, so a missing
 								// one cannot be sent.

@@ -25,16 +25,16 @@ namespace Renlerio.MSCrm.Core.Web
 		/// <summary>
 		/// Inbound mappings.
 		/// </summary>
-		InboundMappings = 2,
+		InboundMappings = 3,
 
 		/// <summary>
 		/// Outbound mappings.
 		/// </summary>
-		OutboundMappings = 3,
+		OutboundMappings = 4,
 
 		/// <summary>
 		/// All invalidators.
 		/// </summary>
-		All = 4
+		All = 5
 	}
 }

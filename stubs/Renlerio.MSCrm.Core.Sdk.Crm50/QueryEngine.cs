@@ -66,6 +66,9 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 		/// </summary>
 		private static IEnumerable<Record> linked(Organization org, Record record, CrmLinkEntity link)
 		{
+			if (link.LinkFromEntityName != record.Name)
+				throw new CrmException($"The link to {link.LinkToEntityName} starts from {link.LinkFromEntityName}, not from {record.Name}.");
+
 			var from = record.Get(link.LinkFromAttributeName);
 			return org.Records(link.LinkToEntityName)
 				.Where(r => Compare(r.Get(link.LinkToAttributeName), from) == 0 && from != null)

@@ -14,13 +14,23 @@ namespace Renlerio.MPC.Common.Integration.MSCrm
 		/// </summary>
 		private static readonly Dictionary<string, string> _pluralNames = new Dictionary<string, string>
 		{
+			{ "account", "accounts" },
 			{ "annotation", "annotations" },
+			{ "businessunit", "businessunits" },
+			{ "contact", "contacts" },
 			{ "contract", "contracts" },
 			{ "contractdetail", "contractdetails" },
+			{ "exp_configuration", "exp_configurations" },
 			{ "exp_setting", "exp_settings" },
 			{ "opportunity", "opportunities" },
 			{ "opportunityproduct", "opportunityproducts" },
+			{ "pricelevel", "pricelevels" },
+			{ "product", "products" },
+			{ "quote", "quotes" },
+			{ "quotedetail", "quotedetails" },
 			{ "role", "roles" },
+			{ "systemuser", "systemusers" },
+			{ "team", "teams" },
 		};
 
 		public static readonly CrmName Empty = new CrmName(null);

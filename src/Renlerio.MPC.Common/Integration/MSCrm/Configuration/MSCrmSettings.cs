@@ -31,7 +31,8 @@ namespace Renlerio.MPC.Common.Integration.MSCrm.Configuration
 		public static class SdkSettings
 		{
 			/// <summary>
-			/// How many saves run at once; 0 saves one at a time. appSettings "MSCrm.Sdk.ConcurrencyLimit".
+			/// Above 0, SOAP saves run concurrently; above 20, the larger of the two limits also raises
+			/// the thread pool's minimum to half of it. appSettings "MSCrm.Sdk.ConcurrencyLimit".
 			/// </summary>
 			public static int ConcurrencyLimit { get; set; } = read("MSCrm.Sdk.ConcurrencyLimit", 0);
 
@@ -47,7 +48,8 @@ namespace Renlerio.MPC.Common.Integration.MSCrm.Configuration
 		public static class ApiSettings
 		{
 			/// <summary>
-			/// How many saves run at once; 0 saves one at a time. appSettings "MSCrm.Api.ConcurrencyLimit".
+			/// Above 20, the larger of the two limits raises the thread pool's minimum to half of it.
+			/// appSettings "MSCrm.Api.ConcurrencyLimit".
 			/// </summary>
 			public static int ConcurrencyLimit { get; set; } = read("MSCrm.Api.ConcurrencyLimit", 0);
 		}
