@@ -118,9 +118,7 @@ namespace Renlerio.MSCrm.Core.Tests
 			foreach (var detail in details)
 				proxy.SaveEntity(detail);
 			Thread.Sleep(20);
-			var resaved = new CrmEntity(details[0].Name, details[0].Id);
-			resaved.SetInt("quantity", 2);
-			proxy.SaveEntity(resaved);
+			proxy.SaveEntity(details[0]);
 
 			Assert.True(CrmEntityDataEngine.DeleteDuplicateDetails(new CrmSaveParameters { Proxy = proxy }, 1, new CrmName("quotedetail"), "quoteid", quote.GetIdentifier(), 1));
 			Assert.Equal(new[] { details[0].Id, details[3].Id }, records(proxy, new CrmName("quotedetail")).Select(d => d.Id).OrderBy(id => id == details[3].Id));
