@@ -369,8 +369,7 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 						var target = path == null ? null : reference(path);
 						// A reference that may point to several entities names its target after the attribute.
 						var attribute = target != null && name.EndsWith("_" + target.LogicalName) ? name.Substring(0, name.Length - target.LogicalName.Value.Length - 1) : name;
-						var type = attribute == "ownerid" ? CrmPropType.Owner : attribute == "customerid" ? CrmPropType.Customer : CrmPropType.Lookup;
-						result.Set(attribute, type, target);
+						result.Set(attribute, Organization.ReferenceType(attribute), target);
 					}
 					else
 					{

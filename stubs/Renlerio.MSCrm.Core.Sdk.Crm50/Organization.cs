@@ -63,6 +63,31 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 		internal static readonly string[] ServerAttributes = { "createdon", "modifiedon", "createdby", "modifiedby" };
 		internal static readonly CrmName SystemUser = new CrmName("systemuser");
 
+		/// <summary>
+		/// The source type that each target type reads back as, and the other way round. The key
+		/// reads back as SrcGuid, and every kind of reference as SrcRefGuid.
+		/// </summary>
+		internal static readonly Dictionary<CrmPropType, CrmPropType> SourceTypes = new Dictionary<CrmPropType, CrmPropType>
+		{
+			{ CrmPropType.String, CrmPropType.SrcString }, { CrmPropType.Number, CrmPropType.SrcNumber },
+			{ CrmPropType.Long, CrmPropType.SrcLong }, { CrmPropType.Boolean, CrmPropType.SrcBoolean },
+			{ CrmPropType.DateTime, CrmPropType.SrcDateTime }, { CrmPropType.Decimal, CrmPropType.SrcDecimal },
+			{ CrmPropType.Float, CrmPropType.SrcFloat }, { CrmPropType.Double, CrmPropType.SrcDouble },
+			{ CrmPropType.Money, CrmPropType.SrcMoney }, { CrmPropType.Picklist, CrmPropType.SrcPicklist },
+			{ CrmPropType.Status, CrmPropType.SrcStatus }, { CrmPropType.State, CrmPropType.SrcState },
+			{ CrmPropType.MultiSelectOptionSet, CrmPropType.SrcMultiSelectOptionSet },
+			{ CrmPropType.UniqueIdentifier, CrmPropType.SrcGuid }, { CrmPropType.BooleanManaged, CrmPropType.SrcBooleanManaged },
+		};
+		internal static readonly Dictionary<CrmPropType, CrmPropType> TargetTypes = SourceTypes.ToDictionary(t => t.Value, t => t.Key);
+
+		/// <summary>
+		/// The target type of a reference, by the name of its attribute.
+		/// </summary>
+		internal static CrmPropType ReferenceType(string attributeName)
+		{
+			return attributeName == "ownerid" ? CrmPropType.Owner : attributeName == "customerid" ? CrmPropType.Customer : CrmPropType.Lookup;
+		}
+
 		private Dictionary<CrmName, Dictionary<Guid, Record>> _records = new Dictionary<CrmName, Dictionary<Guid, Record>>();
 		private List<Association> _associations = new List<Association>();
 
@@ -272,26 +297,10 @@ namespace Renlerio.MSCrm.Core.Sdk.Crm50
 				return p;
 
 			CrmPropType type;
-			switch (p.DataType)
-			{
-				case CrmPropType.String: type = CrmPropType.SrcString; break;
-				case CrmPropType.Number: type = CrmPropType.SrcNumber; break;
-				case CrmPropType.Long: type = CrmPropType.SrcLong; break;
-				case CrmPropType.Boolean: type = CrmPropType.SrcBoolean; break;
-				case CrmPropType.DateTime: type = CrmPropType.SrcDateTime; break;
-				case CrmPropType.Decimal: type = CrmPropType.SrcDecimal; break;
-				case CrmPropType.Float: type = CrmPropType.SrcFloat; break;
-				case CrmPropType.Double: type = CrmPropType.SrcDouble; break;
-				case CrmPropType.Money: type = CrmPropType.SrcMoney; break;
-				case CrmPropType.Picklist: type = CrmPropType.SrcPicklist; break;
-				case CrmPropType.Status: type = CrmPropType.SrcStatus; break;
-				case CrmPropType.State: type = CrmPropType.SrcState; break;
-				case CrmPropType.MultiSelectOptionSet: type = CrmPropType.SrcMultiSelectOptionSet; break;
-				case CrmPropType.Key:
-				case CrmPropType.UniqueIdentifier: type = CrmPropType.SrcGuid; break;
-				case CrmPropType.BooleanManaged: type = CrmPropType.SrcBooleanManaged; break;
-				default: type = CrmPropType.SrcRefGuid; break;
-			}
+			if (p.DataType == CrmPropType.Key)
+				type = CrmPropType.SrcGuid;
+			else if (!SourceTypes.TryGetValue(p.DataType, out type))
+				type = CrmPropType.SrcRefGuid;
 
 			var value = p.Value is ICloneable ? ((ICloneable)p.Value).Clone() : p.Value;
 			return CrmProperty.FromSource(p.Name, value, type, value == null ? typeof(object) : value.GetType());
