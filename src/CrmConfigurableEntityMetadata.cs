@@ -29,10 +29,14 @@ namespace Renlerio.MSCrm.Core
         /// <returns>An enumerable collection of configurable entity types.</returns>
         public static IEnumerable<CrmConfigurableEntityBase> GetConfigurableEntities(MSCrmVersion crmVersion)
         {
-            // If loading failed and was logged, the version key may be missing and this indexer
-            // throws KeyNotFoundException.
-            loadConfigurableEntities(crmVersion);
-            return _configurableEntities[crmVersion].Values;
+            // If loading failed and was logged, the version key is missing and this indexer
+            // throws KeyNotFoundException. The lock keeps Purge and other loads from coming
+            // between the load and the read.
+            lock (_syncLock)
+            {
+                loadConfigurableEntities(crmVersion);
+                return _configurableEntities[crmVersion].Values;
+            }
         }
         #endregion
 
@@ -53,10 +57,12 @@ namespace Renlerio.MSCrm.Core
         /// </returns>
         public static CrmConfigurableEntityBase GetConfigurableEntity(CrmName name, MSCrmVersion crmVersion)
         {
-            loadConfigurableEntities(crmVersion);
-
             CrmConfigurableEntityBase configurableEntity;
-            if (_configurableEntities[crmVersion].TryGetValue(name, out configurableEntity)) return configurableEntity;
+            lock (_syncLock)
+            {
+                loadConfigurableEntities(crmVersion);
+                if (_configurableEntities[crmVersion].TryGetValue(name, out configurableEntity)) return configurableEntity;
+            }
             return null;
         }
 
@@ -92,18 +98,16 @@ namespace Renlerio.MSCrm.Core
 
                 Dictionary<CrmName, CrmConfigurableEntityBase> configurableEntities;
 
-                // This unlocked read races with writers under the lock; the lock only keeps two
-                // loaders from building the same version twice.
+                // The callers hold the lock, so no writer runs during this read.
                 if (!_configurableEntities.TryGetValue(crmVersion, out configurableEntities))
                 {
                     lock (_syncLock)
                     {
                         if (!_configurableEntities.TryGetValue(crmVersion, out configurableEntities))
                         {
-                            // The empty map is published before scanning, so if the scan throws,
-                            // this version stays cached as empty until Purge is called.
+                            // The map is published only once the scan completes, so if the scan
+                            // throws, this version stays missing and the next lookup scans again.
                             configurableEntities = new Dictionary<CrmName, CrmConfigurableEntityBase>();
-                            _configurableEntities[crmVersion] = configurableEntities;
 
                             // Locates the assembly currently in use on disk.
                             HttpContext httpContext = HttpContext.Current;
@@ -153,14 +157,15 @@ namespace Renlerio.MSCrm.Core
                                     }
                                 }
                             }//using
+
+                            _configurableEntities[crmVersion] = configurableEntities;
                         }//if (!_configurableEntities.TryGetValue(crmVersion, out configurableEntities))
                     }//lock (_syncLock)
                 }//if (!_configurableEntities.TryGetValue(crmVersion, out configurableEntities))
             }
             catch (Exception ex)
             {
-                // Failures are logged and swallowed, so callers see an empty or missing catalogue
-                // rather than an exception.
+                // Failures are logged and swallowed; the version's catalogue is then missing.
                 Log.WriteException(ex, "An error occurred initializing the set of configurable entities.");
             }
         }

@@ -393,13 +393,13 @@ namespace Renlerio.MSCrm.Core
             if (result.Success == false) return result;
 
             CrmSaveResult updateResult =  saveEntitiesNonBatch(parameters, updates, CrmOperationType.Update);
-            // The delete stage's PartialSuccess is kept from here on, unless a later stage fails
-            // and overwrites it.
+            // The delete stage's PartialSuccess is kept from here on. A later stage that fails is
+            // partial as well when an earlier stage saved anything.
             result.Success = updateResult.Success;
             result.DuplicateDetectionNeeded |= updateResult.DuplicateDetectionNeeded;
             if (updateResult.Success == false)
             {
-                result.PartialSuccess = updateResult.PartialSuccess;
+                result.PartialSuccess = updateResult.PartialSuccess || deletes?.Count > 0;
                 return result;
             }
 
@@ -408,7 +408,7 @@ namespace Renlerio.MSCrm.Core
             result.DuplicateDetectionNeeded |= createResult.DuplicateDetectionNeeded;
             if (createResult.Success == false)
             {
-                result.PartialSuccess = createResult.PartialSuccess;
+                result.PartialSuccess = createResult.PartialSuccess || deletes?.Count > 0 || updates?.Count > 0;
                 return result;
             }
 

@@ -120,6 +120,13 @@ namespace Renlerio.MSCrm.Core
         }
 
         /// <exclude/>
+        public override int GetHashCode()
+        {
+            // Built from the same logical name and id that equality compares.
+            return (((string)this.LogicalName)?.GetHashCode() ?? 0) ^ this.Id.GetHashCode();
+        }
+
+        /// <exclude/>
         public override string ToString()
         {
             // Null is matched by value, so any identifier with an empty name and Guid.Empty also

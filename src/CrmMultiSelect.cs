@@ -53,8 +53,9 @@ namespace Renlerio.MSCrm.Core
         /// </summary>
         public object Clone()
         {
-            // The constructor copies Values, so the clone gets its own list.
-            return new CrmMultiSelect(Values, FormattedValue);
+            // The constructor copies Values, so the clone gets its own list; an instance without
+            // values clones to another one without values.
+            return Values == null ? new CrmMultiSelect() : new CrmMultiSelect(Values, FormattedValue);
         }
     }
 }

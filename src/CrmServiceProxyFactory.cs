@@ -167,8 +167,8 @@ namespace Renlerio.MSCrm.Core {
             // Explicit modes, Lookup and ExplicitUserMode, pass through unchanged; only AutoDetect
             // is resolved further.
             var mode = orig ?? CrmUserIdentificationMode.WhoAmI;
-            // With AutoDetect and explicit credentials but an empty user name, the mode stays
-            // WhoAmI from the default above.
+            // With AutoDetect and explicit credentials but an empty user name, the mode becomes
+            // WhoAmI.
             if (orig is AutoDetectUserMode) {
                 // If we're using the network defined credentials:
                 if (credentials == CredentialCache.DefaultNetworkCredentials || credentials == CredentialCache.DefaultCredentials) mode = CrmUserIdentificationMode.WhoAmI;
@@ -181,6 +181,7 @@ namespace Renlerio.MSCrm.Core {
                     try { mode = MSCrmSettings.Auth_IdentifyCaller ? CrmUserIdentificationMode.Lookup : CrmUserIdentificationMode.WhoAmI; }
                     catch (Exception) { mode = CrmUserIdentificationMode.WhoAmI; }
                 }
+                else mode = CrmUserIdentificationMode.WhoAmI;
             }
 
             return mode;

@@ -72,8 +72,12 @@ namespace Renlerio.MSCrm.Core.Tests
 
 			Assert.True(saved.Success);
 			Assert.False(failed.Success);
+			Assert.False(failed.PartialSuccess);
 			Assert.Equal(2, records(proxy, account).Length);
 			Assert.True(CrmEntityDataEngine.SaveMultiple(new CrmSaveParameters(), 1, null, null, null).Success);
+			var afterDelete = CrmEntityDataEngine.SaveMultiple(parameters, 1, null, new[] { new CrmEntity(account, Guid.NewGuid()) }, new[] { records(proxy, account)[0] });
+			Assert.False(afterDelete.Success);
+			Assert.True(afterDelete.PartialSuccess);
 		}
 
 		[Fact]

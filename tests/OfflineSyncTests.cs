@@ -54,6 +54,9 @@ namespace Renlerio.MSCrm.Core.Tests
 			Assert.Equal("application/other", headers.Single(h => h.FileName == "logo.PNG").FileType);
 			Assert.Equal(Path.Combine("images", "logo.PNG"), headers.Single(h => h.FileName == "logo.PNG").GetServerFilePath());
 			Assert.Equal(page.FileId, page.FileId);
+			Assert.Equal(headers.Length, FileHeaderBrowser.ServerBrowser(";*.exe;", "Default", new List<Guid>()).GetFileHeaders(_root).Length);
+			var fromRootWithSeparator = FileHeaderBrowser.ServerBrowser(";*.exe", "Default", new List<Guid>()).GetFileHeaders(_root + Path.DirectorySeparatorChar);
+			Assert.Equal(headers.Select(h => h.GetServerFilePath()).OrderBy(n => n), fromRootWithSeparator.Select(h => h.GetServerFilePath()).OrderBy(n => n));
 		}
 
 		[Fact]
@@ -95,6 +98,11 @@ namespace Renlerio.MSCrm.Core.Tests
 			Assert.Equal(headers.Length - 1, copy.GetFiles().Length);
 			Assert.DoesNotContain(logo.FileId, copy.GetFileList());
 			Assert.Null(copy[5]);
+			var kept = copy.GetFiles()[0];
+			var withEmptySlot = new SynchronizationData(Guid.NewGuid(), new[] { null, kept }, new ServerSetting[0]);
+			Assert.Equal(new[] { kept }, withEmptySlot.GetFiles());
+			Assert.Equal(new[] { kept.FileId }, withEmptySlot.GetFileList());
+			Assert.Same(kept, withEmptySlot[kept.FileId]);
 		}
 
 		[Fact]

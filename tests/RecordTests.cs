@@ -84,6 +84,7 @@ namespace Renlerio.MSCrm.Core.Tests
 			Assert.True(forUpdate.ContainsProperty("statuscode"));
 			Assert.NotSame(list, forUpdate.GetMultiSelect("exp_colors"));
 			Assert.Equal(new[] { 1, 2 }, forUpdate.GetMultiSelect("exp_colors").Values);
+			Assert.Null(((CrmMultiSelect)new CrmMultiSelect().Clone()).Values);
 			Assert.True(forNew.IsNew);
 			Assert.False(forNew.ContainsProperty("quoteid"));
 			Assert.False(forNew.ContainsProperty("statuscode"));
@@ -116,6 +117,7 @@ namespace Renlerio.MSCrm.Core.Tests
 
 			Assert.Equal(new CrmEntityIdentifier(new CrmName("account"), id), named);
 			Assert.NotEqual(new CrmEntityIdentifier(new CrmName("contact"), id), named);
+			Assert.Single(new HashSet<CrmEntityIdentifier> { named, new CrmEntityIdentifier(new CrmName("account"), id) });
 			Assert.Equal("account, " + id.ToString("B") + ", \"Contoso\"", named.ToString());
 			Assert.Equal("NULL Instance", CrmEntityIdentifier.Null.ToString());
 			Assert.Throws<ArgumentException>(() => new CrmEntityIdentifier(CrmName.Empty, id));

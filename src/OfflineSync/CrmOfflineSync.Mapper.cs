@@ -275,14 +275,14 @@ namespace Renlerio.MSCrm.Core.OfflineSync
         /// <remarks/>
         public Guid[] GetFileList()
         {
-            // Ids are returned in the order of the headers array.
-            return _fileHeaders.Cast<FileHeader>().Where(header => !header.Deleted).Select(header => header.FileId).ToArray();
+            // Ids are returned in the order of the headers array; null slots are skipped.
+            return _fileHeaders.Cast<FileHeader>().Where(header => header != null && !header.Deleted).Select(header => header.FileId).ToArray();
         }
 
         /// <remarks/>
         public FileHeader[] GetFiles()
         {
-            return _fileHeaders.Cast<FileHeader>().Where(header => !header.Deleted).ToArray();
+            return _fileHeaders.Cast<FileHeader>().Where(header => header != null && !header.Deleted).ToArray();
         }
 
         /// <remarks/>
@@ -290,7 +290,7 @@ namespace Renlerio.MSCrm.Core.OfflineSync
         {
             // TargetFolder must equal the given text exactly. string.Equals(string) is an ordinal,
             // case-sensitive comparison, and a header with a null TargetFolder makes this throw.
-            return _fileHeaders.Where(header => !header.Deleted && header.TargetFolder.Equals(@"offlinesync\publisharchives")).ToArray();
+            return _fileHeaders.Where(header => header != null && !header.Deleted && header.TargetFolder.Equals(@"offlinesync\publisharchives")).ToArray();
         }
 
         /// <remarks/>
@@ -309,16 +309,16 @@ namespace Renlerio.MSCrm.Core.OfflineSync
         {
             _catalogByGuid = new Dictionary<Guid, FileHeader>();
             // Dictionary.Add throws ArgumentException when two headers share a FileId, so ids must
-            // be unique among all headers, deleted ones included.
-            foreach (FileHeader header in _fileHeaders) _catalogByGuid.Add(header.FileId, header);
+            // be unique among all headers, deleted ones included. Null slots are skipped.
+            foreach (FileHeader header in _fileHeaders) if (header != null) _catalogByGuid.Add(header.FileId, header);
         }
 
         private void catalogFilesByPath()
         {
             _catalogByPath = new Dictionary<string, FileHeader>();
             // Keys are the lowercased client file paths. Two headers whose paths differ only in
-            // case collide, and Add throws ArgumentException.
-            foreach (FileHeader header in _fileHeaders) _catalogByPath.Add(header.GetClientFilePath().ToLower(), header);
+            // case collide, and Add throws ArgumentException. Null slots are skipped.
+            foreach (FileHeader header in _fileHeaders) if (header != null) _catalogByPath.Add(header.GetClientFilePath().ToLower(), header);
         }
 
         #endregion

@@ -27,10 +27,12 @@ namespace Renlerio.MSCrm.Core.OfflineSync
 
 		/// <summary>
 		/// Describes a file relative to rootPath. A file directly in rootPath gets an empty target
-		/// folder.
+		/// folder. A trailing separator on rootPath is ignored.
 		/// </summary>
 		public static FileHeader Build(String rootPath, FileInfo file)
 		{
+			rootPath = rootPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+
 			var fileDirectory = Path.GetDirectoryName(file.FullName);
 
 			var result = new FileHeader

@@ -315,8 +315,9 @@ namespace Renlerio.MSCrm.Core.OfflineSync
 			{
 				var excludeList = this._excludeList[i].FileName;
 
-				// Exact comparison is case-sensitive, but the regex check below ignores case.
-				if ((shortFileName == excludeList) || (fileName.EndsWith(excludeList))) return false;
+				// Exact comparison is case-sensitive, but the regex check below ignores case. An empty
+				// token is no suffix of a name.
+				if ((shortFileName == excludeList) || (excludeList.Length > 0 && fileName.EndsWith(excludeList))) return false;
 
 				if (this._excludeList[i].Pattern.IsMatch(shortFileName) || this._excludeList[i].Pattern.IsMatch(fileName))
 				{
