@@ -70,7 +70,7 @@ namespace Renlerio.MSCrm.Core
             if (null == actualSourceType) throw new ArgumentNullException("actualSourceType");
 
             // Validate the source type.
-            return ((int)sourceType >= 0 && (int)sourceType <= 15) ? new CrmProperty(name, value, sourceType, actualSourceType) :
+            return (sourceType >= CrmPropType.SrcMIN && sourceType <= CrmPropType.SrcMAX) ? new CrmProperty(name, value, sourceType, actualSourceType) :
                 throw new ArgumentException("Source data type out of range for '" + name + "'.");
         }
 
@@ -84,7 +84,7 @@ namespace Renlerio.MSCrm.Core
         public static CrmProperty ForTarget(string name, object value, CrmPropType targetType)
         {
             // Validate the target type.
-            return ((int)targetType >= 16 && (int)targetType <= 35) ? new CrmProperty(name, value, targetType, null) :
+            return (targetType >= CrmPropType.DstMIN && targetType <= CrmPropType.DstMAX) ? new CrmProperty(name, value, targetType, null) :
                 throw new ArgumentException("Target data type out of range for '" + name + "'.");
         }
 
