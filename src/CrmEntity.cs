@@ -348,7 +348,7 @@ namespace Renlerio.MSCrm.Core
 
 		private ArgumentException getException_BadTarget(string propertyName, CrmPropType propertyType, object value)
 		{
-			return new ArgumentException(string.Format("Target invalid for assignment.\nAttribute: {0}.{1}\nType:      {2}\nValue:     {3}{4}", this.Name, propertyName, propertyType, value ?? "[NULL]", value == null ? string.Empty : " (" + value.GetType().FullName + ")"));
+			return new ArgumentException(string.Format("Target invalid for assignment.\nAttribute: {0}.{1}\nType:      {2}\nValue:     {3}{4}", this.Name, propertyName, propertyType, value ?? CrmConstants.NullString, value == null ? string.Empty : " (" + value.GetType().FullName + ")"));
 		}
 
 		/// <summary>
@@ -363,7 +363,7 @@ namespace Renlerio.MSCrm.Core
 				propertyName,
 				propertyType,
 				DelimitedString.Build(expectedTypes.Select(t => t.FullName), ", "),
-				value ?? "[NULL]",
+				value ?? CrmConstants.NullString,
 				value == null ? string.Empty : " (" + value.GetType().FullName + ")"));
 		}
 
@@ -964,7 +964,7 @@ namespace Renlerio.MSCrm.Core
 				// the value.
 				sb.Append(p.IsForTarget ? p.DataType.ToString() : p.ActualDataType.Name);
 				sb.Append("): ");
-				var val = (p.Value == null ? "[NULL]" : p.Value.ToString());
+				var val = (p.Value == null ? CrmConstants.NullString : p.Value.ToString());
 				sb.AppendLine(val);
 			}
 

@@ -56,7 +56,7 @@ namespace Renlerio.MSCrm.Core
         {
             // Null is matched by reference here, since this type does not overload ==.
             return this == _null ? "NULL Instance" :
-                (this.Value.ToString(CultureInfo.InvariantCulture) + ", " + (this.Name == null ? "[NULL]" : "\"" + this.Name + "\""));
+                (this.Value.ToString(CultureInfo.InvariantCulture) + ", " + (this.Name == null ? CrmConstants.NullString : "\"" + this.Name + "\""));
         }
         #endregion
         
