@@ -445,8 +445,8 @@ namespace Renlerio.MSCrm.Core
                 case SaveMode.AsyncSoap:
                     // The async path runs on a dedicated thread and is waited on synchronously.
                     // Exceptions surface wrapped in an AggregateException.
-                    var taskArsi = Task.Factory.StartNew(() => saveEntitiesNonBatchViaSdkAsync(parameters, entities, saveType), TaskCreationOptions.LongRunning).Unwrap();
-                    return taskArsi.Result;
+                    var taskSoap = Task.Factory.StartNew(() => saveEntitiesNonBatchViaSdkAsync(parameters, entities, saveType), TaskCreationOptions.LongRunning).Unwrap();
+                    return taskSoap.Result;
                 case SaveMode.AsyncWebApi:
                     var taskWebapi = Task.Factory.StartNew(() => saveEntitiesNonBatchViaWebApi(parameters, entities, saveType), TaskCreationOptions.LongRunning).Unwrap();
                     return taskWebapi.Result;
