@@ -90,8 +90,8 @@ namespace Renlerio.MSCrm.Core.Web.Configuration
             // namespaced layout tried.
             if ((filterExprXml = root.Element("conditions")) == null)
             {
-                XNamespace ns3 = "http://schemas.microsoft.com/crm/2006/Query";
-                filterExprXml = root.Element(ns3 + "Conditions");
+                XNamespace queryNamespace = "http://schemas.microsoft.com/crm/2006/Query";
+                filterExprXml = root.Element(queryNamespace + "Conditions");
                 if (filterExprXml == null)
                 {
                     Log.Write(string.Format("Unable to parse UserAccessRules {0}", xmlExpression));
@@ -100,13 +100,13 @@ namespace Renlerio.MSCrm.Core.Web.Configuration
                     return new CrmFilterExpression();
                 }
 
-                CrmConditionExpression[] conditions = GetCurrentConditions(filterExprXml, ns3);
+                CrmConditionExpression[] conditions = GetCurrentConditions(filterExprXml, queryNamespace);
                 var filterExpr = new CrmFilterExpression();
-                filterExpr.FilterOperator = (CrmLogicalOperator)Enum.Parse(typeof(CrmLogicalOperator), root.Element(ns3 + "FilterOperator").Value);
+                filterExpr.FilterOperator = (CrmLogicalOperator)Enum.Parse(typeof(CrmLogicalOperator), root.Element(queryNamespace + "FilterOperator").Value);
                 filterExpr.AddConditions(conditions);
-                if (root.Elements(ns3 + "Filters").Count() > 0)
+                if (root.Elements(queryNamespace + "Filters").Count() > 0)
                 {
-                    foreach (XElement subFilterExpr in root.Element(ns3 + "Filters").Elements(ns3 + "Filter"))
+                    foreach (XElement subFilterExpr in root.Element(queryNamespace + "Filters").Elements(queryNamespace + "Filter"))
                     {
                         // Each nested filter element is reparsed from its own XML text, so nested
                         // filters may use either layout.
@@ -141,7 +141,7 @@ namespace Renlerio.MSCrm.Core.Web.Configuration
                 return null;
 
             CrmConditionExpression[] currentConditions = new CrmConditionExpression[currentConditionsXml.Nodes().Count()];
-            int test = 0;
+            int index = 0;
             if (xmlns == XNamespace.None)
             {
                 foreach (XElement conditionXml in currentConditionsXml.Elements("condition"))
@@ -150,7 +150,7 @@ namespace Renlerio.MSCrm.Core.Web.Configuration
                     condition.AttributeName = conditionXml.Element("attributeName").Value;
                     condition.Operator = (CrmConditionOperator) Enum.Parse(typeof (CrmConditionOperator), conditionXml.Element("operator").Value);
                     condition.Values = GetValueArray(conditionXml.Element("values"));
-                    currentConditions[test++] = condition;
+                    currentConditions[index++] = condition;
                 }
             }
             else
@@ -161,7 +161,7 @@ namespace Renlerio.MSCrm.Core.Web.Configuration
                     condition.AttributeName = conditionXml.Element(xmlns + "AttributeName").Value;
                     condition.Operator = (CrmConditionOperator)Enum.Parse(typeof(CrmConditionOperator), conditionXml.Element(xmlns + "Operator").Value);
                     condition.Values = GetValueArray(conditionXml.Element(xmlns + "Values"));
-                    currentConditions[test++] = condition;
+                    currentConditions[index++] = condition;
                 }                
             }
             return currentConditions;
