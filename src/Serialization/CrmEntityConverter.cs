@@ -82,8 +82,8 @@ namespace Renlerio.MSCrm.Core.Serialization
 								}
 
 								n = _polyEntityReferenceFields.Contains(property.Name)
-									? $"{property.Name}_{id.LogicalName}{"@odata.bind"}"
-									: property.Name + "@odata.bind";
+									? $"{property.Name}_{id.LogicalName}{Constants.EntityReferenceSuffix}"
+									: property.Name + Constants.EntityReferenceSuffix;
 
 								var key = id.SerializeKey();
 
@@ -96,7 +96,7 @@ namespace Renlerio.MSCrm.Core.Serialization
 							default:
 								// A reference that is null or not an identifier is written as a
 								// null bind, which sends a cleared lookup.
-								n = property.Name + "@odata.bind";
+								n = property.Name + Constants.EntityReferenceSuffix;
 								jo[n] = null;
 								break;
 						}

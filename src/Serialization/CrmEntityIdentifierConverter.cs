@@ -54,7 +54,7 @@ namespace Renlerio.MSCrm.Core.Serialization
 				jo[entityType.KeyPropertyName] = entityReference.SerializeKey();
 				// Example: an account reference gives "@odata.type":
 				// "Microsoft.Dynamics.CRM.account", along with its key property set to the id.
-				jo["@odata.type"] = $"{"Microsoft.Dynamics.CRM."}{entityType}";
+				jo[Constants.EntityReferenceTypeField] = $"{Constants.StrongTypePrefix}{entityType}";
 			}
 			else
 			{
