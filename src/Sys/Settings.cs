@@ -237,7 +237,7 @@ namespace Renlerio.MSCrm.Core.Sys
 		/// </param>
 		public bool IsEntityConfigurable(CrmName entity)
 		{
-			string settingName = getEntitySettingName(entity, "isConfigurable");
+			string settingName = getEntitySettingName(entity, EntitySettings.IsConfigurable);
 			// A missing flag reads as false, and so does any stored value other than "true".
 			return Contains(settingName)
 				? getBool(this[settingName])
@@ -258,7 +258,7 @@ namespace Renlerio.MSCrm.Core.Sys
 			// Writes only when the flag is not already true, so repeated calls leave the setting
 			// untouched.
 			if (!IsEntityConfigurable(entity))
-				SetSetting(entity, "isConfigurable", "true");
+				SetSetting(entity, EntitySettings.IsConfigurable, TRUE_VALUE);
 		}
 
 		/// <summary>
@@ -275,7 +275,7 @@ namespace Renlerio.MSCrm.Core.Sys
 			// Writes "false" instead of removing the setting, so the entity still shows up in
 			// GetConfigurableEntities when inactive entities are included.
 			if (IsEntityConfigurable(entity))
-				SetSetting(entity, "isConfigurable", "false");
+				SetSetting(entity, EntitySettings.IsConfigurable, "false");
 		}
 
 		/// <summary>
@@ -290,12 +290,11 @@ namespace Renlerio.MSCrm.Core.Sys
 		public IEnumerable<int> GetEntityEditableStatusValues(CrmName entity)
 		{
 			Setting setting;
-			if (TryGetSetting(entity, "editableStatusValues", out setting))
+			if (TryGetSetting(entity, EntitySettings.EditableStatusValues, out setting))
 			{
 				// Entries that do not parse as integers are skipped without an error, so "1, x,3"
-				// yields 1 and 3, because int.TryParse accepts the leading space in " x"? No: " x"
-				// fails and is dropped, while " 2" would parse. An empty stored value yields no
-				// values at all, not the default.
+				// yields 1 and 3; int.TryParse accepts a leading space, so " 2" would parse. An
+				// empty stored value yields no values at all, not the default.
 				foreach (string val in setting.Value.Split(','))
 				{
 					int v;
@@ -327,7 +326,7 @@ namespace Renlerio.MSCrm.Core.Sys
 			// GetEntityEditableStatusValues splits on.
 			SetSetting(
 				entity,
-				"editableStatusValues",
+				EntitySettings.EditableStatusValues,
 				string.Join(",", Array.ConvertAll<int, string>(values.ToArray(), i => i.ToString()))
 			);
 		}
