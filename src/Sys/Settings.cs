@@ -345,11 +345,11 @@ namespace Renlerio.MSCrm.Core.Sys
 			// the dot before it, so "quote.isConfigurable" gives the entity "quote". The suffix
 			// check is case-sensitive, even though the dictionary keys are not.
 			return _settings
-				.Select(setting => new { setting, val = setting.Value })
-				.Select(b => new { b, isActive = getBool(b.val.Value) })
-				.Where(b => b.b.val.Name.EndsWith(CONFIGURABLE_MARKER_NAME) && (includeInactive || b.isActive))
-				.Select(b => new { b, entityName = new CrmName(b.b.val.Name.Remove(b.b.val.Name.Length - (CONFIGURABLE_MARKER_NAME.Length + 1))) })
-				.Select(b => new CrmConfigurableEntitySetting(b.entityName, b.b.isActive))
+				.Select(entry => new { entry, setting = entry.Value })
+				.Select(stored => new { stored, isActive = getBool(stored.setting.Value) })
+				.Where(flag => flag.stored.setting.Name.EndsWith(CONFIGURABLE_MARKER_NAME) && (includeInactive || flag.isActive))
+				.Select(flag => new { flag, entityName = new CrmName(flag.stored.setting.Name.Remove(flag.stored.setting.Name.Length - (CONFIGURABLE_MARKER_NAME.Length + 1))) })
+				.Select(named => new CrmConfigurableEntitySetting(named.entityName, named.flag.isActive))
 			;
 		}
 
