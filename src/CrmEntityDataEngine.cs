@@ -624,8 +624,8 @@ namespace Renlerio.MSCrm.Core
             // last-ordered row. For example, 3 rows with the same id yield 2 deletes.
             var dupes = allDetails.GroupBy(detail => detail.GetString("exp_recordid"))
                                   .Select(entityGroup => new { entityGroup, count = entityGroup.Count() })
-                                  .Where(b => b.count > 1)
-                                  .Select(b => b.entityGroup.OrderBy(x => x.GetDateTime("modifiedon")).Take(b.count - 1)).Flatten().ToList();
+                                  .Where(counted => counted.count > 1)
+                                  .Select(counted => counted.entityGroup.OrderBy(x => x.GetDateTime("modifiedon")).Take(counted.count - 1)).Flatten().ToList();
 
             // When there are no duplicates, SaveMultiple returns success without contacting the
             // server.
